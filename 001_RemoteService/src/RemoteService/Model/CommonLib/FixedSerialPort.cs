@@ -1,0 +1,37 @@
+using System;
+using System.IO.Ports;
+
+namespace RemoteService.Model.CommonLib
+{
+	/// <summary>
+	/// Fix for a bug in the SerialPort class that eats up all resources
+	/// </summary>
+	public class FixedSerialPort : SerialPort
+	{
+		public new void Open()
+		{
+			try
+			{
+				base.Open();
+				GC.SuppressFinalize(BaseStream);
+			}
+			catch { }
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			try
+			{
+				GC.ReRegisterForFinalize(BaseStream);
+			}
+			catch { }
+
+			base.Dispose(disposing);
+		}
+	}
+}
