@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Timers;
 using System.Threading;
 using log4net;
-using RemoteService.Model.CommonLib;
 
 namespace CommonLib.SyretiaSerialProtocol
 {

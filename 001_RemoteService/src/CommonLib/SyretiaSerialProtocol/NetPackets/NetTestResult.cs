@@ -32,7 +32,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
         public override string ToString()
         {
             return string.Format("LostBeacons: {0}, SentPackets: {1}, HandledPackets: {2}, TimeoutedPackets: {3}, TestTime: {4}, AvgLinkHex: {5:X2}, LinkTableHex: {6}",
-                LostBeacons, SentPackets, HandledPackets, TimoutedPackets, TestTime, LinkQualityAverage, Utility.ArrayUtils.ArrayToHexString(LinkQualityTable, " "));
+                LostBeacons, SentPackets, HandledPackets, TimoutedPackets, TestTime, LinkQualityAverage, ArrayUtils.ArrayToHexString(LinkQualityTable, " "));
         }
 
         public NetTestResult()

@@ -1,7 +1,7 @@
 using System;
 using System.IO.Ports;
 
-namespace RemoteService.Model.CommonLib
+namespace CommonLib
 {
 	/// <summary>
 	/// Fix for a bug in the SerialPort class that eats up all resources

@@ -34,10 +34,9 @@ namespace RemoteService.Model.XmlRpc
             int sid,
             int agent_id)
         {
-            object[] results = Invoke("session_establish", new object[] {
+            return (int)Invoke("session_establish", new object[] {
                     sid,
                     agent_id});
-            return ((int)(results[0]));
         }
 
         [XmlRpcBegin("session_establish")]
@@ -56,10 +55,7 @@ namespace RemoteService.Model.XmlRpc
 
         public int EndStart(IAsyncResult asyncResult)
         {
-            // The first element of the result array is read as the int reply, so an empty reply
-            // throws here.
-            object[] results = EndInvoke(asyncResult);
-            return ((int)(results[0]));
+            return (int)EndInvoke(asyncResult);
         }
 
         [XmlRpcMethod("getConfiguration")]

@@ -4,20 +4,6 @@ using log4net;
 
 namespace RemoteService.Model.T01.Protocol
 {
-    public enum T01PacketErrorType
-    {
-        IncompletePacket,
-        PacketTooLong,
-        CrcError,
-        WrongRemoteNumber,
-        WrongRemoteData,
-        UnknownPacket,
-        UnknownError
-    }
-
-    public delegate void T01AnswerHandler(int remoteID, int answer);
-    public delegate void T01ErrorPacketReceivedHandler(byte[] array, int size, T01PacketErrorType errorType);
-
     /// <summary>
     /// Splits the older receiver stream into 6-byte packets made of two 0xFF sync bytes, a
     /// remote-number byte with its complement, and a data byte with its complement.

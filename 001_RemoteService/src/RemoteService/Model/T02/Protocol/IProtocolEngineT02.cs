@@ -9,6 +9,7 @@ namespace RemoteService.Model.T02.Protocol
     public delegate void T02ConnectionResponseHandler();
     public delegate void T02ProgrammingConfirmationHander(int id);
     public delegate void T02ErrorPacketReceivedHandler(byte[] array, int size, T02PacketErrorType errorType);
+    public delegate void SendCommandIndicationHandler(byte b0, byte b1);
 
     public interface IProtocolEngineT02
     {

@@ -5,22 +5,6 @@ using log4net;
 
 namespace RemoteService.Model.T02.Protocol
 {
-    public enum T02PacketErrorType
-    {
-        IncompletePacket,
-        PacketTooLong,
-        CrcError,
-        WrongRemoteNumber,
-        WrongRemoteData,
-        UnknownPacket    
-    }
-
-    public delegate void T02AnswerHandler(int remoteID, byte questionNumber, byte answer);
-    public delegate void T02ConnectionResponseHandler();
-    public delegate void T02ErrorPacketReceivedHandler(byte[] array, int size, T02PacketErrorType errorType);
-
-    public delegate void T02ProgrammingConfirmationHander(int id);
-
     /// <summary>
     /// Splits the receiver byte stream into packets and raises events for them. There are 5-byte
     /// remote packets (answer or programming confirmation) and 15-byte connection responses, each

@@ -1,0 +1,10 @@
+namespace CommonLib.SyretiaSerialProtocol
+{
+    public enum ProtocolError
+    {
+        TrashDataReceived,
+        DoubleStartByte,
+        CrcError,
+        DataPacketToLong
+    }
+}

@@ -1,0 +1,9 @@
+namespace RemoteService.Model.Packets
+{
+    public enum ErrorIndicationType
+    {
+        WrongPacketReceived,
+        CannotSetReceiverState,
+        UnsupportedLanguageInfoReceived
+    }
+}

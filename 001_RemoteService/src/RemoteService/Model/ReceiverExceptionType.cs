@@ -1,0 +1,8 @@
+namespace RemoteService.Model
+{
+    public enum ReceiverExceptionType
+    {
+        Unknown,
+        PortIsBusy
+    }
+}
