@@ -163,7 +163,10 @@ namespace ALAZ.SystemEx.NetEx.SocketsEx
         {
             try
             {
-                service.OnException(new ExceptionEventArgs { Exception = ex });
+                if (!(ex is ThreadAbortException))
+                {
+                    service.OnException(new ExceptionEventArgs { Exception = ex });
+                }
             }
             catch (Exception)
             {
