@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
-using System.Threading;
 using System.Windows.Forms;
 using CommonLib;
 using RemoteService.Model;
@@ -82,12 +81,9 @@ namespace RemoteService.View
 
         private void model_ChangeLanguageRequest(CultureInfo newCulture)
         {
-            if (InvokeRequired)
-            {
-                Invoke(new Model.Status.ChangeLanguageHandler(model_ChangeLanguageRequest), newCulture);
-                return;
-            }
-            Thread.CurrentThread.CurrentUICulture = newCulture;
+            // A culture set inside an Invoke is undone when the call returns, so the default of
+            // every thread is set, the UI thread's among them.
+            CultureInfo.DefaultThreadCurrentUICulture = newCulture;
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
