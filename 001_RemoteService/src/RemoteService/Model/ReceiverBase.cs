@@ -6,14 +6,16 @@ using RemoteService.Model.Packets;
 namespace RemoteService.Model
 {
     /// <summary>
-    /// What every receiver shares: its config, its port, the last state set on it and its
-    /// events. Remote numbers get the config's prefix on their way out.
+    /// What every receiver shares: its config, its port, what it tells of itself, the last state
+    /// set on it and its events. Remote numbers get the config's prefix on their way out.
     /// </summary>
     public abstract class ReceiverBase
     {
         protected ReceiverConfigItem config;
         protected ReceiverState state;
         protected ICommunicationPort port;
+        protected string softwareVersion = String.Empty;
+        protected string serialNumber = String.Empty;
 
         public event RemotePacketReceivedHandler RemotePacketReceived;
         public event EventHandler StateChanged;
@@ -37,6 +39,16 @@ namespace RemoteService.Model
         public string GetPortName()
         {
             return port.PortName;
+        }
+
+        public string GetSoftwareVersion()
+        {
+            return softwareVersion;
+        }
+
+        public string GetSerialNumber()
+        {
+            return serialNumber;
         }
 
         public void SetPrefix(bool usePrefix, int prefix)

@@ -50,22 +50,12 @@ namespace RemoteService.Model.T01
 
         private void engine_ErrorReceived(byte[] array, int size, T01PacketErrorType errorType)
         {
-            log.ErrorFormat("{0} on {1}: {2}", errorType, port.PortName, ArrayUtils.ArrayToHexString(array, size, " "));
+            log.ErrorFormat("{0} on {1}: {2}", errorType, GetPortName(), ArrayUtils.ArrayToHexString(array, size, " "));
         }
 
         public ReceiverType GetReceiverType()
         {
             return ReceiverType.T01;
-        }
-
-        public string GetSoftwareVersion()
-        {
-            return String.Empty;
-        }
-
-        public string GetSerialNumber()
-        {
-            return String.Empty;
         }
 
         public void SetNumberOfDevices(int max)

@@ -92,7 +92,7 @@ namespace RemoteService.Model.T02
 
         private void engine_ErrorReceived(byte[] array, int size, T02PacketErrorType errorType)
         {
-            log.ErrorFormat("{0} on {1}: {2}", errorType, GetPortName(), array == null ? "" : ArrayUtils.ArrayToHexString(array, size, " "));
+            log.ErrorFormat("{0} on {1}: {2}", errorType, GetPortName(), ArrayUtils.ArrayToHexString(array, size, " "));
         }
 
         private void engine_ProgrammingConfirmation(int id)
@@ -103,16 +103,6 @@ namespace RemoteService.Model.T02
         public ReceiverType GetReceiverType()
         {
             return ReceiverType.T02;
-        }
-
-        public string GetSoftwareVersion()
-        {
-            return String.Empty;
-        }
-
-        public string GetSerialNumber()
-        {
-            return String.Empty;
         }
 
         public void SetNumberOfDevices(int max)

@@ -18,8 +18,6 @@ namespace RemoteService.Model.T03
         private static readonly ILog log = LogManager.GetLogger(typeof(ReceiverT03));
 
         private Engine engine;
-        private string softwareVersion = String.Empty;
-        private string serialNumber = String.Empty;
 
         public ReceiverT03(ReceiverConfigItem config, ICommunicationPort port)
             : base(config, new ReceiverState())
@@ -86,16 +84,6 @@ namespace RemoteService.Model.T03
         public ReceiverType GetReceiverType()
         {
             return ReceiverType.T03;
-        }
-
-        public string GetSoftwareVersion()
-        {
-            return softwareVersion;
-        }
-
-        public string GetSerialNumber()
-        {
-            return serialNumber;
         }
 
         public void SetNumberOfDevices(int max)
