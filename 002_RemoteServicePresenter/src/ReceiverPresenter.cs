@@ -80,7 +80,7 @@ namespace RemoteService.Presenter
       view.MaxID = receiver.Config.MaxID;
       view.UsePrefix = receiver.Config.UsePrefix;
       view.Prefix = receiver.Config.Prefix;
-      this.view.TestEnabled = false;
+      this.view.TestEnabled = testEnabled;
     }
 
     private delegate void packetReceivedhandler(IRemotePacket packet);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using RemoteService.Model;
 using RemoteService.Model.Config;
@@ -31,6 +32,22 @@ public class ReceiverFinderTests
         finder.ReceiverFound += (device, type) => { lock (events) events.Add("found " + type + " " + device.PortName); };
         finder.ReceiverLost += (device, type) => { lock (events) events.Add("lost " + type + " " + device.PortName); };
         return events;
+    }
+
+    /// <summary>
+    /// A subscriber that throws the first time it sees the type; the finders must go on polling.
+    /// </summary>
+    private static ReceiverChangedEventHandler failingOnce(ReceiverType failing)
+    {
+        bool failed = false;
+        return delegate(DeviceInfo device, ReceiverType type)
+        {
+            if (type == failing && !failed)
+            {
+                failed = true;
+                throw new InvalidOperationException("a subscriber fails once");
+            }
+        };
     }
 
     private static void enumerate(string driver, params string[] entries)
@@ -65,6 +82,7 @@ public class ReceiverFinderTests
     public void UsbReceiversAreFoundOnceAndLostWhenTheirEntryGoes()
     {
         ReceiverFinder finder = new ReceiverFinder();
+        finder.ReceiverFound += failingOnce(ReceiverType.T02);
         List<string> events = listen(finder);
         try
         {
@@ -108,6 +126,7 @@ public class ReceiverFinderTests
     public void HandAddedPortsAreFoundAndLost()
     {
         ReceiverFinder finder = new ReceiverFinder();
+        finder.ReceiverLost += failingOnce(ReceiverType.T02);
         List<string> events = listen(finder);
         finder.ManualTrigger("/dev/ttyNOTLISTED", ReceiverType.T02);
         Assert.Equal("found T02 /dev/ttyNOTLISTED", snapshot(events).Single());
@@ -115,5 +134,35 @@ public class ReceiverFinderTests
 
         finder.ManualRemoveTrigger(new ReceiverT01(new ReceiverConfigItem("manual"), new MockedSerialPort()));
         Assert.Equal("lost T01 MockedPort", snapshot(events).Last());
+    }
+
+    [Fact]
+    public void HandAddedPortsCanBeAddedWhileTheyAreChecked()
+    {
+        ManualReceiverFinder finder = new ManualReceiverFinder();
+        Exception error = null;
+        bool adding = true;
+        Thread checker = new Thread(delegate()
+        {
+            try
+            {
+                while (adding)
+                {
+                    finder.CheckPorts();
+                }
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
+        });
+        checker.Start();
+        for (int i = 0; i < 20000 && error == null; i++)
+        {
+            finder.ManualTrigger("/dev/ttyRACE" + i, ReceiverType.T01);
+        }
+        adding = false;
+        checker.Join();
+        Assert.Null(error);
     }
 }

@@ -79,11 +79,13 @@ public class ReceiverPanelTests
         {
             Assert.Equal("T03", valueOf(view, "Type:"));
             Assert.Equal("MockedPort", valueOf(view, "Port:"));
+            click(view, "Start test");
             byte[] version = Frame(APPacketType.SoftwareVersion, new SoftwareVersion(1234, 2));
             byte[] address = Frame(APPacketType.NetworkAddress, new Address(0x00120005));
             port.FakeDataReceived(version, version.Length);
             port.FakeDataReceived(address, address.Length);
             ProgramFixture.WaitFor(() => valueOf(view, "Software version:") == "2.1234" && valueOf(view, "Serial number:") == "1179653");
+            Assert.True(program.Ui(() => view.TestEnabled));
         }
         finally
         {

@@ -132,7 +132,7 @@ public class ReceiverTests
 
         Assert.Equal(new byte[] { 0x10, 0x00, 0x10 }, sent.Single());
         AnswerPacket answer = (AnswerPacket)packets.Single();
-        Assert.Equal(21, answer.RemoteNumber);
+        Assert.Equal(133, answer.RemoteNumber);
         Assert.Equal(4, answer.QuestionNumber);
         Assert.Equal(new List<int> { 2 }, answer.Answers);
     }
@@ -185,6 +185,7 @@ public class ReceiverTests
         List<IRemotePacket> packets = collect(receiver);
         DateTime time = new DateTime(2026, 1, 1, 10, 20, 30, 450);
         LoginPacketV2 login = new LoginPacketV2() { Valid = true, Index = "I1", Forname1 = "Jan", Surname1 = "Novak" };
+        LoginPacketV2 longLogin = new LoginPacketV2() { Valid = true, Index = "I23456789012", Forname1 = "Bartholomew", Surname1 = "Montgomery-Fairbanks" };
 
         byte[] answer = netPacket(NetPacketType.AnswerSingleQuestion, new AnswerSQPacketV2(new List<byte> { 1, 3 }, "A1", time).ToByteArray());
         byte[] broken = (byte[])answer.Clone();
@@ -192,14 +193,16 @@ public class ReceiverTests
         foreach (byte[] bytes in new byte[][] {
             broken,
             new byte[] { 1, 2, 3 },
+            new byte[] { APProtocol.beginChar, 1, APProtocol.escapeChar },
             answer,
             netPacket(NetPacketType.HandUpPacket, new byte[] { 0x48, 0x31, 0, 0, 0, 0, 0, 0, 10, 20, 30, 45 }),
-            netPacket(NetPacketType.LoginPacket, login.ToByteArray()) })
+            netPacket(NetPacketType.LoginPacket, login.ToByteArray()),
+            netPacket(NetPacketType.LoginPacket, longLogin.ToByteArray()) })
         {
             port.FakeDataReceived(bytes, bytes.Length);
         }
 
-        Assert.Equal(3, packets.Count);
+        Assert.Equal(4, packets.Count);
         AnswerPacket answerPacket = (AnswerPacket)packets[0];
         Assert.Equal(1007, answerPacket.RemoteNumber);
         Assert.Equal(0xAB0007u, answerPacket.RemoteSerialNumber);
@@ -211,6 +214,8 @@ public class ReceiverTests
         LoginPacket loginPacket = (LoginPacket)packets[2];
         Assert.Equal(1007, loginPacket.RemoteNumber);
         Assert.Equal("Jan Novak", loginPacket.Forname1 + " " + loginPacket.Surname1);
+        Assert.Equal("Montgomery-Fairbanks", ((LoginPacket)packets[3]).Surname1);
+        Assert.Equal(0, new NetTestResult(new byte[26], 0).LinkQualityAverage);
     }
 
     [Fact]

@@ -184,8 +184,8 @@ namespace Common
 
 		private string parameterNameToIdentifier(string name)
 		{
-			// "left" and "top" both map to "3:". Unknown names map to an empty string, and IndexOf
-			// of an empty string is 0, so IsThereParameter returns true for them.
+			// "left" and "top" both map to "3:". Unknown names map to an empty string, which
+			// IsThereParameter reports as absent.
 			switch (name.ToLower())
 			{
                 case "sid": return "1:";
@@ -204,7 +204,8 @@ namespace Common
 		
 		public bool IsThereParameter(string name)
 		{
-			return parameters.IndexOf(parameterNameToIdentifier(name))>-1;
+			string identifier = parameterNameToIdentifier(name);
+			return identifier.Length > 0 && parameters.IndexOf(identifier)>-1;
 		}
 	}
 }

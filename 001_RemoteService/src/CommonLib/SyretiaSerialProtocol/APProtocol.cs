@@ -130,6 +130,7 @@ namespace CommonLib.SyretiaSerialProtocol
             }
             packetPosition = 0;
             packetStarted = true;
+            escapeNextCharacter = false;
             crcCounter = 0;
         }
 

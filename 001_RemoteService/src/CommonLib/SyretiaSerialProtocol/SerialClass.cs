@@ -39,7 +39,7 @@ namespace CommonLib.SyretiaSerialProtocol
                     // arriving later come with a further event.
                     var bufSize = serialPort.BytesToRead;
                     var buffer = new byte[bufSize];
-                    serialPort.Read(buffer, 0, bufSize);
+                    bufSize = serialPort.Read(buffer, 0, bufSize);
 
                     Handler(buffer, bufSize);
                 }

@@ -27,13 +27,14 @@ namespace RemoteService.Model
         public event ReceiverChangedEventHandler ReceiverLost;
 
         private Dictionary<DeviceInfo, ReceiverType> manuallyAddedPorts = new Dictionary<DeviceInfo, ReceiverType>();
+        private object portsLockObject = new object();
         private Timer timer;
 
         public ManualReceiverFinder()
         {
             // AutoReset is false, so each tick restarts the timer only after CheckPorts finishes
             // and checks never overlap. Elapsed runs on a thread-pool thread, so the dictionary is
-            // also touched off the caller's thread without a lock.
+            // only touched under portsLockObject.
             timer = new Timer(1000);
             timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
             timer.Enabled = true;
@@ -57,10 +58,13 @@ namespace RemoteService.Model
 
             // Matching is by port name only. The key's type and product string are ignored, and
             // only the first match is removed.
-            var keyToDelete = manuallyAddedPorts.Select(x => x.Key).Where(x => x.PortName == receiver.GetPortName()).ToList();
-            if (keyToDelete.Count != 0)
+            lock (portsLockObject)
             {
-                manuallyAddedPorts.Remove(keyToDelete[0]);
+                var keyToDelete = manuallyAddedPorts.Select(x => x.Key).Where(x => x.PortName == receiver.GetPortName()).ToList();
+                if (keyToDelete.Count != 0)
+                {
+                    manuallyAddedPorts.Remove(keyToDelete[0]);
+                }
             }
 
             // ReceiverLost is raised even when no manually added entry matched the port.
@@ -78,7 +82,10 @@ namespace RemoteService.Model
             };
             // Adding the same port and type twice throws, because DeviceInfo is the dictionary
             // key.
-            manuallyAddedPorts.Add(di, type);
+            lock (portsLockObject)
+            {
+                manuallyAddedPorts.Add(di, type);
+            }
             OnReceiverFound(di, type);
         }
 
@@ -88,8 +95,14 @@ namespace RemoteService.Model
             List<string> presentPorts = GetPresentPorts();
             List<DeviceInfo> toDelete = new List<DeviceInfo>();
             // Lost keys are gathered first and removed afterwards, because removing while
-            // enumerating the dictionary would throw.
-            foreach (var port in manuallyAddedPorts)
+            // enumerating the dictionary would throw. A copy is enumerated, so ReceiverLost is
+            // raised outside the lock.
+            List<KeyValuePair<DeviceInfo, ReceiverType>> ports;
+            lock (portsLockObject)
+            {
+                ports = manuallyAddedPorts.ToList();
+            }
+            foreach (var port in ports)
             {
                 // The comparison is an exact, case-sensitive string match against
                 // SerialPort.GetPortNames.
@@ -100,9 +113,12 @@ namespace RemoteService.Model
                 }
             }
 
-            foreach (var port in toDelete)
+            lock (portsLockObject)
             {
-                manuallyAddedPorts.Remove(port);
+                foreach (var port in toDelete)
+                {
+                    manuallyAddedPorts.Remove(port);
+                }
             }
  
         }
@@ -115,8 +131,14 @@ namespace RemoteService.Model
 
         void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            CheckPorts();
-            timer.Start();
+            try
+            {
+                CheckPorts();
+            }
+            finally
+            {
+                timer.Start();
+            }
         }
         /// <summary>
         /// Metoda, která vyvolá událost ReceiverFound.

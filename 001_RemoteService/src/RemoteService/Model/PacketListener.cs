@@ -62,10 +62,10 @@ namespace RemoteService.Model
 
             // Every error indication goes to all clients, not just the one that sent the bad
             // packet.
-            if (!packetObject.ContainsKey("SocketPacketType"))
+            if (packetObject == null || !packetObject.ContainsKey("SocketPacketType") || !(packetObject["SocketPacketType"] is int))
             {
                 string message = String.Format("Received socket packet that cannot be identified: {0}", packet);
-                log.ErrorFormat(message);
+                log.Error(message);
                 SendErrorIndicationToClients(ErrorIndicationType.WrongPacketReceived, message);
                 return;
             }

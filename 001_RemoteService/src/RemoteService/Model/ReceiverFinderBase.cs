@@ -21,8 +21,8 @@ namespace RemoteService.Model
         
         public ReceiverFinderBase(ReceiverType type, string vendorName)
         {
-            // AutoReset is false, so each tick runs one check and restarts the timer afterwards; a
-            // slow check never overlaps the next one.
+            // AutoReset is false, so each tick runs one check and restarts the timer afterwards,
+            // even when the check throws; a slow check never overlaps the next one.
             timer = new Timer(1000);
             timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
             timer.Enabled = true;
@@ -62,8 +62,14 @@ namespace RemoteService.Model
 
         void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            CheckConverters();
-            timer.Start();
+            try
+            {
+                CheckConverters();
+            }
+            finally
+            {
+                timer.Start();
+            }
         }
 
         public event ReceiverChangedEventHandler ReceiverFound;

@@ -39,7 +39,8 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 			CodePage = array[offset + 1];
 			string str = DataToString(array, offset + 2);
 			
-			string[] splittedstr = str.Split((char)0x00);
+			// Names that fill the field leave fewer than five parts; the padding makes the missing ones empty.
+			string[] splittedstr = (str + new string((char)0x00, 4)).Split((char)0x00);
 
 			Index = splittedstr[0];
 			Forname1 = splittedstr[1];

@@ -66,11 +66,11 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             Array.Copy(array, offset + 8, LinkQualityTable, 0, LinkQualityTableSize);
 
             // The sum at 19 and the count at 23 lie inside the 8 raw bytes copied below. For
-            // example, a sum of 500 over 10 samples gives an average of 50. A count of zero throws
-            // DivideByZeroException, and a quotient above 255 is truncated to its low byte.
+            // example, a sum of 500 over 10 samples gives an average of 50. A count of zero gives
+            // 0, and a quotient above 255 is truncated to its low byte.
             UInt32 suma = EndianConverter.ToUInt32(array, offset + 19, true);
             UInt16 pocet = EndianConverter.ToUInt16(array, offset + 23, true);
-            LinkQualityAverage = (byte)((suma) / pocet);
+            LinkQualityAverage = pocet == 0 ? (byte)0 : (byte)((suma) / pocet);
 
             Array.Copy(array, offset + 18, tmpArray, 0, 8);
         }

@@ -10,9 +10,9 @@ namespace CommonLib
 	{
 		public new void Open()
 		{
+			base.Open();
 			try
 			{
-				base.Open();
 				GC.SuppressFinalize(BaseStream);
 			}
 			catch { }

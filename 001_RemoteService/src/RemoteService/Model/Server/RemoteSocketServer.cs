@@ -99,11 +99,15 @@ namespace RemoteService.Model.Server
         }
 
         private static object socketSendLockObject = new object();
+        private object clientCountLockObject = new object();
 
         public override void OnConnected(ConnectionEventArgs e)
         {
             // update the monitor
-            ConnectedClients += 1;
+            lock (clientCountLockObject)
+            {
+                ConnectedClients += 1;
+            }
             OnClientConnected();
 
             if (e.Connection.Host.HostType == HostType.htServer)
@@ -152,17 +156,20 @@ namespace RemoteService.Model.Server
 
         public override void OnDisconnected(ConnectionEventArgs e)
         {
-            if (ConnectedClients > 0)
+            lock (clientCountLockObject)
             {
-                // update the monitor
-                ConnectedClients -= 1;
-                OnClientDisconnected();
+                if (ConnectedClients > 0)
+                {
+                    // update the monitor
+                    ConnectedClients -= 1;
+                    OnClientDisconnected();
 
-                log.InfoFormat("Socket client disconnected {0}", e.Connection.ConnectionId);
-            }
-            else
-            {
-                log.Error("client disconnected but was not connected first");
+                    log.InfoFormat("Socket client disconnected {0}", e.Connection.ConnectionId);
+                }
+                else
+                {
+                    log.Error("client disconnected but was not connected first");
+                }
             }
         }
 

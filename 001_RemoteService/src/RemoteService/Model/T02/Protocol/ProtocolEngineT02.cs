@@ -209,10 +209,9 @@ namespace RemoteService.Model.T02.Protocol
         private int getRemoteNumber()
         {
             assertRemotePacketLength();
-            // Five bits from byte 0 are multiplied by 16, not shifted by 7, and then the low 7
-            // bits of byte 1 are added, so the ranges overlap. For example, 0x01 followed by 0x05
-            // gives 21.
-            return (int)(((buffer[0] & 31) * 16) + (buffer[1] & 127));
+            // Five bits from byte 0 are shifted by 7 above the low 7 bits of byte 1. For example,
+            // 0x01 followed by 0x05 gives 133.
+            return (int)(((buffer[0] & 31) * 128) + (buffer[1] & 127));
         }
 
         private byte getQuestionNumber()
