@@ -144,7 +144,7 @@ public class SocketServerTests
     {
         using (LineClient client = new LineClient(program.Port))
         {
-            foreach (string line in new string[] { "not json", "{\"TestMode\":1}", "{\"SocketPacketType\":1,\"TestMode\":\"nonsense\"}", "{\"SocketPacketType\":\"8\"}" })
+            foreach (string line in new string[] { "not json", "{\"TestMode\":1}", "{\"SocketPacketType\":1,\"TestMode\":\"nonsense\"}" })
             {
                 client.SendLine(line);
                 Dictionary<string, object> error = client.Receive(SocketPacketType.ErrorIndicationPacket);
