@@ -98,15 +98,15 @@ namespace Common
 			if(found > -1)
 			{
 				found += identifier.Length;
-                int paramLength = commandLine.IndexOf(" ", found); // najde index konce jmena parametru, tj. pozici mezery za jmenem
-                if (paramLength == -1)
+                int paramEnd = commandLine.IndexOf(" ", found); // najde index konce jmena parametru, tj. pozici mezery za jmenem
+                if (paramEnd == -1)
                 {
-                    paramLength = commandLine.Length;
+                    paramEnd = commandLine.Length;
                 }
 
                 // The value runs from the end of the identifier up to the next space or the end of
                 // the line. For "2:42 3:1,2" the result is "42".
-                return  commandLine.Substring(found, paramLength - found);
+                return  commandLine.Substring(found, paramEnd - found);
             }
 			return string.Empty;
         }

@@ -61,13 +61,13 @@ namespace CommonLib.SyretiaSerialProtocol
         /// <summary>
         /// The defaul constructor for APProtocol.
         /// </summary>
-        /// <param name="d1">PacketReceived callback delegate. This delegate is called whenever a packet has been
+        /// <param name="packetReceived">PacketReceived callback delegate. This delegate is called whenever a packet has been
         /// read from the stream. This delegate will be called after the packet byte stream has been resolved to
         /// one coherrent packet still in the Byte (Syretia protocol) format.</param>
-        /// <param name="e">ErrorIndicator delegate. When there is a double start byte, a too long packet, 
+        /// <param name="errorIndicator">ErrorIndicator delegate. When there is a double start byte, a too long packet, 
         /// crc error or trashdata received, the errors will be reported here.</param>
-        public APProtocol(PacketReceived d1, ErrorIndicator e)
-            : this(d1, e, false)
+        public APProtocol(PacketReceived packetReceived, ErrorIndicator errorIndicator)
+            : this(packetReceived, errorIndicator, false)
         { 
         }
 
@@ -79,18 +79,18 @@ namespace CommonLib.SyretiaSerialProtocol
         /// <summary>
         /// The advanced constructor, this gives the ability to decide whether to use Small or Big endian outputs.
         /// </summary>
-        /// <param name="d1">PacketReceived callback delegate. This delegate is called whenever a packet has been
+        /// <param name="packetReceived">PacketReceived callback delegate. This delegate is called whenever a packet has been
         /// read from the stream. This delegate will be called after the packet byte stream has been resolved to
         /// one coherrent packet still in the Byte (Syretia protocol) format.</param>
-        /// <param name="e">ErrorIndicator delegate. When there is a double start byte, a too long packet, 
+        /// <param name="errorIndicator">ErrorIndicator delegate. When there is a double start byte, a too long packet, 
         /// crc error or trashdata received, the errors will be reported here.</param>
         /// <param name="bigEndian"> The endien byte order of the Crc module. True means Big Endian and false
         /// Little Endian. </param>
  
-        public APProtocol(PacketReceived d1, ErrorIndicator e, bool bigEndian)
+        public APProtocol(PacketReceived packetReceived, ErrorIndicator errorIndicator, bool bigEndian)
         {
-            APProtocolPacketReceived = d1;
-            errorIndicator = e;
+            APProtocolPacketReceived = packetReceived;
+            this.errorIndicator = errorIndicator;
             escapeNextCharacter = false;
             packet = new byte[maxPacketSize];
             trashData = new byte[maxTrashDataSize];

@@ -61,9 +61,9 @@ namespace RemoteService.Presenter
 
       this.view.AddNewReceiver += new AddNewReceiverActionHandler(mainView_AddNewReceiver);
       this.view.RemoveCurrentReceiver += new EventHandler(view_RemoveCurrentReceiver);
-      this.modelInstance.ShowWindowRequest += new EventHandler(PacketListenerInstance_ShowWindowRequest);
-      this.modelInstance.HideWindowRequest += new EventHandler(PacketListenerInstance_HideWindowRequest);
-      this.modelInstance.TerminateRequest += new EventHandler(PacketListenerInstance_TerminateRequest);
+      this.modelInstance.ShowWindowRequest += new EventHandler(modelInstance_ShowWindowRequest);
+      this.modelInstance.HideWindowRequest += new EventHandler(modelInstance_HideWindowRequest);
+      this.modelInstance.TerminateRequest += new EventHandler(modelInstance_TerminateRequest);
 
       this.modelInstance.ReceiverManagerInstance.ConfigurationChanged += new EventHandler(ReceiverManagerInstance_ConfigurationChanged);
 
@@ -105,11 +105,11 @@ namespace RemoteService.Presenter
       }
     }
 
-    private void PacketListenerInstance_HideWindowRequest(object sender, EventArgs e)
+    private void modelInstance_HideWindowRequest(object sender, EventArgs e)
     {
       if (control.InvokeRequired)
       {
-        control.Invoke(new EventHandler(PacketListenerInstance_HideWindowRequest), sender, e);
+        control.Invoke(new EventHandler(modelInstance_HideWindowRequest), sender, e);
       }
       else
       {
@@ -117,11 +117,11 @@ namespace RemoteService.Presenter
       }
     }
 
-    private void PacketListenerInstance_TerminateRequest(object sender, EventArgs e)
+    private void modelInstance_TerminateRequest(object sender, EventArgs e)
     {
       if (control.InvokeRequired)
       {
-        control.Invoke(new EventHandler(PacketListenerInstance_TerminateRequest), sender, e);
+        control.Invoke(new EventHandler(modelInstance_TerminateRequest), sender, e);
       }
       else
       {
@@ -129,11 +129,11 @@ namespace RemoteService.Presenter
       }
     }
 
-    private void PacketListenerInstance_ShowWindowRequest(object sender, EventArgs e)
+    private void modelInstance_ShowWindowRequest(object sender, EventArgs e)
     {
       if (control.InvokeRequired)
       {
-        control.Invoke(new EventHandler(PacketListenerInstance_ShowWindowRequest), sender, e);
+        control.Invoke(new EventHandler(modelInstance_ShowWindowRequest), sender, e);
       }
       else
         view.ShowWindow();

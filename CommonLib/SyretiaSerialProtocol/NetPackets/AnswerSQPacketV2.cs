@@ -95,19 +95,19 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             // Also accepts 30 trailing bytes after the 23, which are ignored.
             if ((array.Length - offset) != this.Size && ( array.Length - offset ) != (this.Size + 30))
                 throw new ArgumentException("Wrong AnswerPacket length");
-            int IndexOffset = offset +8;
-            int TimeOffset = IndexOffset + 4;
-            int answerOffset = TimeOffset + 1;
+            int timeOffset = offset + indexSize;
+            int countOffset = timeOffset + timeSize;
+            int answerOffset = countOffset + 1;
                 
             // The index is 8 ASCII bytes padded with NUL; text after the first NUL is dropped.
-            Index = Encoding.ASCII.GetString(array, offset, 8).Split('\0')[0];
+            Index = Encoding.ASCII.GetString(array, offset, indexSize).Split('\0')[0];
             Answers = new List<byte>();
-            int AnswerQuantity = array[TimeOffset];
+            int answerCount = array[countOffset];
             // The count byte is checked against 10, so reading the answers stays inside the 23
             // bytes.
-            if (AnswerQuantity > maxAnswers)
+            if (answerCount > maxAnswers)
                 throw new Exception("Counter has inproper value");
-            for (int i = answerOffset; i < (answerOffset + AnswerQuantity); ++i)
+            for (int i = answerOffset; i < (answerOffset + answerCount); ++i)
             {
                 Answers.Add(array[i]);
             }
@@ -118,10 +118,10 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
                 now.Year, 
                 now.Month, 
                 now.Day,
-                array[IndexOffset], 
-                array[IndexOffset + 1], 
-                array[IndexOffset + 2],
-                array[IndexOffset + 3] * maxAnswers, 
+                array[timeOffset], 
+                array[timeOffset + 1], 
+                array[timeOffset + 2],
+                array[timeOffset + 3] * 10, 
                 DateTimeKind.Local);
         }
 
@@ -167,7 +167,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             return new byte[] {(byte)d.Hour, 
                                 (byte)d.Minute, 
                                 (byte)d.Second,
-                                (byte)( d.Millisecond / maxAnswers) };
+                                (byte)( d.Millisecond / 10) };
         }
         /// <summary>
         /// Compares time of the packet
@@ -182,7 +182,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             if (Time.Minute != t.Minute) return false;
             if (Time.Second != t.Second) return false;
             // Matching is to the 10 ms step the wire can carry.
-            if (((int)Time.Millisecond / maxAnswers) != ((int)t.Millisecond / maxAnswers)) return false;
+            if ((Time.Millisecond / 10) != (t.Millisecond / 10)) return false;
             return true;
         }
     }

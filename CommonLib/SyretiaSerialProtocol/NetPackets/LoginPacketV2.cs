@@ -199,17 +199,17 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 
 		private string DataToString(byte[] array, int offset)
 		{
-			string Easy;
+			string text;
 			try
 			{
-				Easy = getEncoding().GetString(array, offset, LoginDataSize);
+				text = getEncoding().GetString(array, offset, LoginDataSize);
 			}
 			catch (PlatformNotSupportedException)
 				// mono exception
 			{
-				Easy = AlvenexStringEncoding(array,offset,0);
+				text = AlvenexStringEncoding(array,offset,0);
 			}
-			return Easy;
+			return text;
 		}
 
 		private void trailStrings()

@@ -22,7 +22,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 
         public byte LinkQualityAverage { get; set; }
 
-        private byte[] tmpArray { get; set; }
+        private byte[] rawTail { get; set; }
 
         public override int Size
         {
@@ -37,7 +37,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 
         public NetTestResult()
         {
-            tmpArray = new byte[8];
+            rawTail = new byte[8];
             LinkQualityTable = new byte[LinkQualityTableSize];
         }
 
@@ -72,7 +72,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             UInt16 pocet = EndianConverter.ToUInt16(array, offset + 23, true);
             LinkQualityAverage = pocet == 0 ? (byte)0 : (byte)((suma) / pocet);
 
-            Array.Copy(array, offset + 18, tmpArray, 0, 8);
+            Array.Copy(array, offset + 18, rawTail, 0, 8);
         }
 
         public override byte[] ToByteArray()
@@ -86,7 +86,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             bytes.AddRange(LinkQualityTable);
             // Writing the raw tail instead of recomputing it from the average keeps the round trip
             // byte-exact.
-            bytes.AddRange(tmpArray);
+            bytes.AddRange(rawTail);
             return bytes.ToArray();
         }
     }

@@ -17,7 +17,7 @@ namespace RemoteService.Model.Packets
             else if (packet is PresencePacket)
                 line = PresencePacket.PresenceToSimpleString((PresencePacket)packet);
             else if (packet is TeacherPacket)
-                line = TeacherPacket.PresenceToSimpleString((TeacherPacket)packet);
+                line = TeacherPacket.TeacherToSimpleString((TeacherPacket)packet);
             else if (packet is LoginPacket)
                 line = LoginPacket.LoginToSimpleString((LoginPacket)packet);
             else

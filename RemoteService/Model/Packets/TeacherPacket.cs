@@ -21,7 +21,7 @@ namespace RemoteService.Model.Packets
             KeyCode = keyCode;
         }
 
-        public static string PresenceToSimpleString(TeacherPacket packet)
+        public static string TeacherToSimpleString(TeacherPacket packet)
         {
             // The key code is printed as its number, e.g.
             // "TeacherPacket;RemoteID;3;Key;2;Time;10:00:01.120".
@@ -30,7 +30,7 @@ namespace RemoteService.Model.Packets
 
         public override string ToString()
         {
-            return PresenceToSimpleString(this);
+            return TeacherToSimpleString(this);
         }
     }
 }

@@ -176,14 +176,14 @@ namespace RemoteService.Model.XmlRpc
         /// </summary>
         internal List<Shadow> GetServerLogs()
         {
-            return convertToOldSchool((object[])Invoke("getShadows@"));
+            return convertToShadows((object[])Invoke("getShadows@"));
         }
 
         /// <summary>
         /// Keeps only the elements that are themselves arrays, each turned into a Shadow; other
         /// elements are dropped without notice, and an empty input gives an empty list.
         /// </summary>
-        private List<Shadow> convertToOldSchool(object[] arr)
+        private List<Shadow> convertToShadows(object[] arr)
         {
             List<Shadow> output = new List<Shadow>();
             foreach (object x in arr)

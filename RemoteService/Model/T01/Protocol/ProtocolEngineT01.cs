@@ -112,13 +112,13 @@ namespace RemoteService.Model.T01.Protocol
 
         private void packetFinished()
         {
-            byte b2 = buffer[2];
-            byte b3 = buffer[4];
+            byte remoteByte = buffer[2];
+            byte dataByte = buffer[4];
             // The top two bits of the data byte supply bits 8 and 9 of the remote number. For
             // example, data byte 0x81 and byte 0x2C give remote 0x22C = 556.
-            int remoteNumber = ((int)((b3 >> 6) & 3) << 8) | (int)(b2 & 0xFF);
+            int remoteNumber = (((dataByte >> 6) & 3) << 8) | remoteByte;
             // The low six bits carry the answers. Zero is rejected as an empty answer.
-            int remoteAnswers = b3 & 0x3F;
+            int remoteAnswers = dataByte & 0x3F;
 
             if (remoteNumber > 999)
             {
