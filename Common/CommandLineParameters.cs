@@ -154,7 +154,7 @@ namespace Common
             }
             catch (Exception)
             {
-                this.Width = 0; ;
+                this.Width = 0;
             }
 
             try

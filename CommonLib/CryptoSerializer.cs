@@ -22,7 +22,7 @@ namespace CommonLib
 			cryptoProvider.IV = cryptoIV;
 
 			XmlSerializer serializer = new XmlSerializer(typeof(T));
-			using(Stream stream = new FileStream(fileName, System.IO.FileMode.Create, FileAccess.Write))
+			using(Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
 			{
 				using (CryptoStream cryptoSreeam = new CryptoStream(stream, cryptoProvider.CreateEncryptor(), CryptoStreamMode.Write))
 				{
@@ -51,7 +51,7 @@ namespace CommonLib
 			cryptoProvider.IV = cryptoIV;
 
 			XmlSerializer serializer = new XmlSerializer(typeof(T));
-			using (Stream stream = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read))
+			using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
 				using (CryptoStream cryptoSreeam = new CryptoStream(stream, cryptoProvider.CreateDecryptor(), CryptoStreamMode.Read))
 				{

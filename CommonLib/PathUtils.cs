@@ -15,7 +15,7 @@ namespace CommonLib
         /// </summary>
         public static String GetApplicationDir()
         {
-            String tmp = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String tmp = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
 
             // in installable .application version of this program,
             // application's directory is outputted in form of file://path,

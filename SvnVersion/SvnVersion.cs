@@ -29,7 +29,7 @@ namespace SvnVersion
             // Throws if the executing assembly has no AssemblyDescriptionAttribute, since the cast
             // result is used without a check.
             AssemblyDescriptionAttribute attrAd = (AssemblyDescriptionAttribute) Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof (AssemblyDescriptionAttribute));
-            return attrAd.Description.ToString().Split(new char[] {';'});
+            return attrAd.Description.Split(new char[] {';'});
         }
 
         public static string Revision

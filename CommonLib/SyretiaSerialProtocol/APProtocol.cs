@@ -29,9 +29,9 @@ namespace CommonLib.SyretiaSerialProtocol
         /// the three markers can appear inside escaped data. A marker seen in the stream is
         /// therefore always framing.
         /// </summary>
-        public const byte beginChar = (byte)0x7E;
-        public const byte endChar = (byte)(0x7E + 1);
-        public const byte escapeChar = (byte)(0x7E - 1);
+        public const byte beginChar = 0x7E;
+        public const byte endChar = 0x7F;
+        public const byte escapeChar = 0x7D;
 
         public const int maxPacketSize = 500;
         public const int maxTrashDataSize = 500;
@@ -403,15 +403,13 @@ namespace CommonLib.SyretiaSerialProtocol
         public UInt16 CreatePacket(byte[] input, UInt16 inputLength, byte[] output)
         {
             UInt16 OutputCounter = 0;
-            byte[] crcBuffer = new byte[2];
-            crcBuffer = crcModule.ComputeChecksumBytesWithOffset(input, 0, inputLength);
+            byte[] crcBuffer = crcModule.ComputeChecksumBytesWithOffset(input, 0, inputLength);
             output[OutputCounter++] = beginChar;
             writeEscapeByte(crcBuffer[0], output, ref OutputCounter);
             writeEscapeByte(crcBuffer[1], output, ref OutputCounter);
             for (UInt16 i = 0; i < inputLength; i++)
             {
-                byte input_byte = input[i];
-                writeEscapeByte(input_byte, output, ref OutputCounter);
+                writeEscapeByte(input[i], output, ref OutputCounter);
             }
             output[OutputCounter++] = endChar;
             return OutputCounter;
@@ -424,16 +422,14 @@ namespace CommonLib.SyretiaSerialProtocol
         public UInt16 CreatePacketWithHeader(byte header, byte[] input, UInt16 inputLength, byte[] output)
         {
             UInt16 OutputCounter = 0;
-            byte[] crcBuffer = new byte[2];
-            crcBuffer = crcModule.ComputeChecksumBytesWithOffsetAndHeader(header, input, 0, inputLength);
+            byte[] crcBuffer = crcModule.ComputeChecksumBytesWithOffsetAndHeader(header, input, 0, inputLength);
             output[OutputCounter++] = beginChar;
             writeEscapeByte(crcBuffer[0], output, ref OutputCounter);
             writeEscapeByte(crcBuffer[1], output, ref OutputCounter);
             writeEscapeByte(header, output, ref OutputCounter);
             for (UInt16 i = 0; i < inputLength; i++)
             {
-                byte input_byte = input[i];
-                writeEscapeByte(input_byte, output, ref OutputCounter);
+                writeEscapeByte(input[i], output, ref OutputCounter);
             }
             output[OutputCounter++] = endChar;
             return OutputCounter;

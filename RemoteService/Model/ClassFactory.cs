@@ -46,8 +46,7 @@ namespace RemoteService.Model
                         // Any connect failure is reported as PortIsBusy, whatever its cause.
                         throw new ReceiverException(ReceiverExceptionType.PortIsBusy);
                     }
-                    IReceiver receiverT01 = new ReceiverT01(config, serialT01);
-                    return receiverT01;
+                    return new ReceiverT01(config, serialT01);
                 case ReceiverType.T02:
                     SerialClass serialT02;
                     try
@@ -58,8 +57,7 @@ namespace RemoteService.Model
                     {
                         throw new ReceiverException(ReceiverExceptionType.PortIsBusy);
                     }
-                    IReceiver receiverT02 = new ReceiverT02(config, serialT02);
-                    return receiverT02;
+                    return new ReceiverT02(config, serialT02);
                 case ReceiverType.T03:
                     SerialClass serialT03;
                     try
@@ -70,8 +68,7 @@ namespace RemoteService.Model
                     {
                         throw new ReceiverException(ReceiverExceptionType.PortIsBusy);
                     }
-                    IReceiver receiverT03 = new ReceiverT03(config, serialT03);
-                    return receiverT03;
+                    return new ReceiverT03(config, serialT03);
                 default:
                     // A ReceiverType with no case here cannot be created.
                     throw new System.NotImplementedException();

@@ -125,8 +125,7 @@ namespace RemoteService.Model
         
         private List<string> GetPresentPorts()
         {
-            var list = SerialPort.GetPortNames().ToList();
-            return list;
+            return SerialPort.GetPortNames().ToList();
         }
 
         void timer_Elapsed(object sender, ElapsedEventArgs e)

@@ -38,16 +38,14 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
             // The CRC is stored as read and is not verified here.
             crc = EndianConverter.ToUInt16(array, offset, true);
             type = array[offset + 2];
-            UInt32 uintDst = EndianConverter.ToUInt32(array, offset + 3, true);
-            dst = new Address(uintDst);
-            UInt32 uintSrc = EndianConverter.ToUInt32(array, offset + 7, true);
-            src = new Address(uintSrc);
+            dst = new Address(EndianConverter.ToUInt32(array, offset + 3, true));
+            src = new Address(EndianConverter.ToUInt32(array, offset + 7, true));
             sequence = array[offset + 11];
         }
 
         public override byte[] ToByteArray()
         {
-            var result = new System.Collections.Generic.List<byte>();
+            var result = new List<byte>();
             result.AddRange(EndianConverter.ToByteArray(crc, true));
             result.Add(type);
             result.AddRange(dst.ToByteArray());

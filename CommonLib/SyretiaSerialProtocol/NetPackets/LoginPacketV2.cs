@@ -40,7 +40,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 			string str = DataToString(array, offset + 2);
 			
 			// Names that fill the field leave fewer than five parts; the padding makes the missing ones empty.
-			string[] splittedstr = (str + new string((char)0x00, 4)).Split((char)0x00);
+			string[] splittedstr = (str + new string('\0', 4)).Split('\0');
 
 			Index = splittedstr[0];
 			Forname1 = splittedstr[1];
@@ -249,9 +249,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 				chosenEncoding = Encoding.ASCII;
 			}
 
-			byte[] ChosenBytes = chosenEncoding.GetBytes(data);
-
-			list.AddRange(ChosenBytes);
+			list.AddRange(chosenEncoding.GetBytes(data));
 			list.Add(0x00);
 		}
 
@@ -278,7 +276,7 @@ namespace CommonLib.SyretiaSerialProtocol.NetPackets
 			}
 
 			//last byte should always be 0x00
-			returnArray[45] = 0x00;
+			returnArray[LoginDataSize - 1] = 0x00;
 			
 			return returnArray;
 		}

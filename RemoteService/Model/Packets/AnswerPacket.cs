@@ -13,7 +13,7 @@ namespace RemoteService.Model.Packets
         #region ISocketPacket Members
         public SocketPacketType SocketPacketType
         {
-            get { return Packets.SocketPacketType.AnswerPacket; }
+            get { return SocketPacketType.AnswerPacket; }
         }
         #endregion
 

@@ -14,7 +14,7 @@ namespace RemoteService.Model.Packets
         #region ISocketPacket Members
         public SocketPacketType SocketPacketType
         {
-            get { return Packets.SocketPacketType.ReceiversInfoPacket; }
+            get { return SocketPacketType.ReceiversInfoPacket; }
         }
         #endregion
 

@@ -228,7 +228,7 @@ namespace RemoteService.Model.XmlRpc
                     // receivers.
                     if (testState != TestState.Executed)
                     {
-                        log.DebugFormat("TestStateChanged to {0}, disabling remotes", testState.ToString());
+                        log.DebugFormat("TestStateChanged to {0}, disabling remotes", testState);
                         remotesDisable();
                         lastQuestion = null;
                     }

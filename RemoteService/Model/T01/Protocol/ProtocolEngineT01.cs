@@ -49,7 +49,7 @@ namespace RemoteService.Model.T01.Protocol
 
         private static bool isCrcCorrect(byte[] packet)
         {
-            if (packet.Length < 6)
+            if (packet.Length < remotePacketLength)
                 throw new NotImplementedException("array should be at least 6 bytes long");
 
             return checkCrcBytes(packet[2], packet[3]) && checkCrcBytes(packet[4], packet[5]);

@@ -22,7 +22,7 @@ namespace RemoteService.Model.T02.Protocol
         /// The logger is keyed on the shared Engine type and not this class, so its output goes
         /// under that logger name.
         /// </summary>
-        private static ILog log = LogManager.GetLogger(typeof(CommonLib.SyretiaSerialProtocol.Engine));
+        private static ILog log = LogManager.GetLogger(typeof(Engine));
         
         public ICommunicationPort Port { get; private set; }
         private object receiverDriverLockObject = new object();
@@ -161,7 +161,7 @@ namespace RemoteService.Model.T02.Protocol
             }
             else if (isRemotePacketStartByte(buffer[0]) && bufferIndex >= remotePacketLength)
             {
-                if (checkPacketCrc() == true)
+                if (checkPacketCrc())
                 {
                     packetFinished();
                 }
@@ -211,7 +211,7 @@ namespace RemoteService.Model.T02.Protocol
             assertRemotePacketLength();
             // Five bits from byte 0 are shifted by 7 above the low 7 bits of byte 1. For example,
             // 0x01 followed by 0x05 gives 133.
-            return (int)(((buffer[0] & 31) * 128) + (buffer[1] & 127));
+            return ((buffer[0] & 31) * 128) + (buffer[1] & 127);
         }
 
         private byte getQuestionNumber()

@@ -49,7 +49,7 @@ namespace RemoteService.Model.T02.Protocol
             }
 
             // choose mapping depending on last pressed F key
-            TeacherKeyCode[] mapping = null;
+            TeacherKeyCode[] mapping;
             // The F key applies to a single keystroke. For example, F1 followed by key 6 gives
             // MediaPlayPause, and a second press of 6 gives MoveRight.
             if (lastTeacherKey == TecherKeyT02.F1)
@@ -66,8 +66,7 @@ namespace RemoteService.Model.T02.Protocol
             // this bound check is what keeps the indexing in range.
             if(keyId < mapping.Length)
             {
-                var tmp = mapping[keyId];
-                return tmp;
+                return mapping[keyId];
             }
             else
             {

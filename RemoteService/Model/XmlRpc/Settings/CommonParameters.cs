@@ -36,8 +36,7 @@ namespace RemoteService.Model.XmlRpc.Settings
             // Windows path separators.
             string commonFilesDir = dir + @"\Testico\Express\Common";
             string commonSettingsFileName = @"\settings.xml";
-            String path = commonFilesDir + commonSettingsFileName;
-            return path;
+            return commonFilesDir + commonSettingsFileName;
         }
 
         public static CommonParameters LoadFromFile()
