@@ -24,9 +24,9 @@ namespace CommonLib
 			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			using(Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
 			{
-				using (CryptoStream cryptoSreeam = new CryptoStream(stream, cryptoProvider.CreateEncryptor(), CryptoStreamMode.Write))
+				using (CryptoStream cryptoStream = new CryptoStream(stream, cryptoProvider.CreateEncryptor(), CryptoStreamMode.Write))
 				{
-					serializer.Serialize(cryptoSreeam, serializedObject);
+					serializer.Serialize(cryptoStream, serializedObject);
 				}
 			}
 		}
@@ -53,9 +53,9 @@ namespace CommonLib
 			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
-				using (CryptoStream cryptoSreeam = new CryptoStream(stream, cryptoProvider.CreateDecryptor(), CryptoStreamMode.Read))
+				using (CryptoStream cryptoStream = new CryptoStream(stream, cryptoProvider.CreateDecryptor(), CryptoStreamMode.Read))
 				{
-					returnValue = (T)serializer.Deserialize(cryptoSreeam);
+					returnValue = (T)serializer.Deserialize(cryptoStream);
 				}
 			}
 

@@ -273,7 +273,7 @@ namespace RemoteService.Presenter
     /// Replaces the stored config that has the same receiver hash, so each receiver keeps only one
     /// entry, then lets the view save.
     /// </summary>
-    public void ConigChangedNotification(ReceiverConfigItem changedConfig)
+    public void ConfigChangedNotification(ReceiverConfigItem changedConfig)
     {
       var changedReceiver = ModelInstance.ReceiverConfigInstance.ConfiguredReceivers.Where(x => x.ReceiverHash == changedConfig.ReceiverHash).FirstOrDefault();
       if (changedReceiver != null)

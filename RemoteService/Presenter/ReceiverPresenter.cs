@@ -58,7 +58,7 @@ namespace RemoteService.Presenter
 
     private void Config_ConfigChanged(object sender, EventArgs e)
     {
-      this.mainPresenter.ConigChangedNotification(receiver.Config);
+      this.mainPresenter.ConfigChangedNotification(receiver.Config);
     }
 
     private void view_PrefixChanged(object sender, EventArgs e)

@@ -17,13 +17,13 @@ namespace RemoteService.Model.T02
 
         public override void CheckAndSavePortName(DeviceInfo device)
         {
-            StringBuilder srialKey = new StringBuilder(@"SYSTEM\CurrentControlSet\Enum\USB\");
-            srialKey.Append(string.Format("VID_{0:X4}&PID_{1:X4}", device.Vid, device.Pid));
-            srialKey.Append('\\');
-            srialKey.Append(device.SerialNumber);
-            srialKey.Append('\\');
-            srialKey.Append("Device Parameters");
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(srialKey.ToString()))
+            StringBuilder serialKey = new StringBuilder(@"SYSTEM\CurrentControlSet\Enum\USB\");
+            serialKey.Append(string.Format("VID_{0:X4}&PID_{1:X4}", device.Vid, device.Pid));
+            serialKey.Append('\\');
+            serialKey.Append(device.SerialNumber);
+            serialKey.Append('\\');
+            serialKey.Append("Device Parameters");
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(serialKey.ToString()))
             {
                 // A missing key makes key null and this throws; the caller logs and skips the
                 // device.
