@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CommonLib.SyretiaSerialProtocol
 {
@@ -336,14 +337,11 @@ namespace CommonLib.SyretiaSerialProtocol
 
         private byte[] escapeArray(byte[] input)
         {
-            var outputList = new System.Collections.Generic.List<byte>();
+            var outputList = new List<byte>();
             // Escape each byte in the input array
             foreach (byte inputByte in input)
             {
-                // Get the escaped byte(s)
-                var escapedBytes = escapeByte(inputByte);
-                // Add the escaped bytes to the output list
-                outputList.AddRange(escapedBytes);
+                outputList.AddRange(escapeByte(inputByte));
             }
             // return the data
             return outputList.ToArray();
@@ -379,7 +377,7 @@ namespace CommonLib.SyretiaSerialProtocol
 
         public byte[] CreateRSPacket(APPacket content)
         {
-            var outputList = new System.Collections.Generic.List<byte>();
+            var outputList = new List<byte>();
             byte[] payload = content.Payload.ToByteArray();
             // The CRC covers the command byte followed by the payload. This matches the receiver,
             // which sees the command as the first packet byte.

@@ -27,8 +27,7 @@ namespace RemoteService.Model.XmlRpc.Protocol
 
     public override bool Equals(object other)
     {
-      // "is" already returns false for null, so the null check adds nothing.
-      if (other is Question && other != null)
+      if (other is Question)
       {
         Question question = (Question)other;
         return ((question.QuestionId == QuestionId) && (question.AnswerQuantity == AnswerQuantity) && (question.CorrectAnswerQuantity == CorrectAnswerQuantity)
